@@ -1,0 +1,163 @@
+using Microsoft.Win32;
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.ServiceProcess;
+using System.Diagnostics;
+
+namespace IxreNix
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        private const string TITLE = "云智算服务器卸载";
+        private const string MYSQL_SERVICENAME = "MySQL56_Yunzhisuan";
+        private const string TOMCAT_SERVICENAME = "Tomcat9_Yunzhisuan";
+        private string mSourcePath = string.Empty;
+
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            try
+            {
+                mSourcePath = GetSourcePath();
+                if (!string.IsNullOrEmpty(mSourcePath))
+                {
+                    if (MessageBox.Show("您确定要卸载云智算服务器吗？", TITLE, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                    {
+                        DeleteRegedit();
+
+                        RemoveMySqlService();
+                        RemoveTomcatService();
+
+                        DeleteStartMenuShortcut();
+
+                        DelectDir(mSourcePath + "\\server");
+                        MessageBox.Show("云智算服务器已成功地从您的计算机移除。", TITLE, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+
+                        DeleteItselfByCMD();
+                    }
+                }
+                Application.Current.Shutdown();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, TITLE, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
+                Application.Current.Shutdown();
+            }
+        }
+
+        private void RemoveMySqlService()
+        {
+            if (IsServiceExisted(MYSQL_SERVICENAME))
+            {
+                using (ServiceController controller = new ServiceController(MYSQL_SERVICENAME))
+                {
+                    if (controller.Status == ServiceControllerStatus.Running)
+                    {
+                        controller.Stop();
+                        controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(15.0));
+                    }
+                }
+            }
+        }
+
+        private void RemoveTomcatService()
+        {
+            if (IsServiceExisted(TOMCAT_SERVICENAME))
+            {
+                using (ServiceController controller = new ServiceController(TOMCAT_SERVICENAME))
+                {
+                    if (controller.Status == ServiceControllerStatus.Running)
+                    {
+                        controller.Stop();
+                        controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(15.0));
+                    }
+                }
+            }
+        }
+
+        private string GetSourcePath()
+        {
+            string sourcePath = string.Empty;
+            RegistryKey serverKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\Yunzhisuan Server", false);
+            if (serverKey != null)
+            {
+                sourcePath = serverKey.GetValue("InstallLocation") as string;
+                serverKey.Close();
+            }
+            return sourcePath;
+        }
+
+        public void DelectDir(string srcPath)
+        {
+            DirectoryInfo dir = new DirectoryInfo(srcPath);
+            FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();
+            foreach (FileSystemInfo i in fileinfo)
+            {
+                try
+                {
+                    if (i is DirectoryInfo)
+                    {
+                        DirectoryInfo subdir = new DirectoryInfo(i.FullName);
+                        subdir.Delete(true);
+                    }
+                    else
+                    {
+                        File.Delete(i.FullName);
+                    }
+                }
+                catch (System.Exception)
+                {
+                }
+            }
+        }
+
+        private void DeleteStartMenuShortcut()
+        {
+            const string shortcutName1 = "启动云智算服务.lnk";
+            const string shortcutName2 = "云智算Tomcat服务器.lnk";
+            string programsFolder = "C:\\ProgramData\\Microsoft\\Windows\\Start Menu\\Programs";
+            if (Directory.Exists(programsFolder+"\\云智算"))
+            {
+                File.Delete(programsFolder+"\\云智算\\"+shortcutName1);
+                File.Delete(programsFolder + "\\云智算\\" + shortcutName2);
+
+                var dirExitst = new DirectoryInfo(programsFolder + "\\云智算");
+                if (dirExitst.GetFileSystemInfos().Count() == 0)
+                    dirExitst.Delete(true);
+            }
+        }
+
+        private void DeleteRegedit()
+        {
+            RegistryKey currentUserKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
+            currentUserKey.DeleteSubKey("Yunzhisuan Server");
+            currentUserKey.Close();
+        }
+
+        private void DeleteItselfByCMD()
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("cmd.exe", "/C ping 1.1.1.1 -n 1 -w 1000 > Nul & rmdir /s/q \"" + mSourcePath + "\\server\"");
+            psi.WindowStyle = ProcessWindowStyle.Hidden;//设置窗口状态为隐藏
+            psi.CreateNoWindow = true;
+            Process.Start(psi);
+        }
+
+        private bool IsServiceExisted(string serviceName)
+        {
+            ServiceController[] services = ServiceController.GetServices();
+            foreach (ServiceController service in services)
+            {
+                if (service.ServiceName.ToLower() == serviceName.ToLower())
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+}
