@@ -15,6 +15,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Navigation;
 using System.Xml;
 using Tiny.IO.Compression;
 
@@ -156,11 +157,11 @@ max_allowed_packet=10485760
                        string fe = ee.Remove(ee.LastIndexOf("\\"));
                        if (!File.Exists(fe + "\\msvcp100.dll"))
                        {
-                           CopyDirectory(new FileMessage { FileName = "msvcp100.dll", Content = Resources.msvcp100, NeedUnzip = false }, new DirectoryInfo(fe));
+                           CopyDirectory(new FileMessage { FileName = "msvcp100.dll", Content = Properties.Resources.msvcp100, NeedUnzip = false }, new DirectoryInfo(fe));
                        }
                        if (!File.Exists(fe + "\\msvcr100.dll"))
                        {
-                           CopyDirectory(new FileMessage { FileName = "msvcr100.dll", Content = Resources.msvcr100, NeedUnzip = false }, new DirectoryInfo(fe));
+                           CopyDirectory(new FileMessage { FileName = "msvcr100.dll", Content = Properties.Resources.msvcr100, NeedUnzip = false }, new DirectoryInfo(fe));
                        }
 
                    }
@@ -407,8 +408,8 @@ max_allowed_packet=10485760
                        }
                    }
                    CopyDirectory(new FileMessage { FileName = "Server Components.zip", Content = zipFileInfo, NeedUnzip = true }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
-                   CopyDirectory(new FileMessage { FileName = "uninst.exe", Content = Resources.uninst }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
-                   CopyDirectory(new FileMessage { FileName = "uninst.exe.config", Content = Resources.uninst_exe }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
+                   CopyDirectory(new FileMessage { FileName = "uninst.exe", Content = Properties.Resources.uninst }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
+                   CopyDirectory(new FileMessage { FileName = "uninst.exe.config", Content = Properties.Resources.uninst_exe }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
 
                }
                else
@@ -1122,7 +1123,7 @@ max_allowed_packet=10485760
                 File.Delete(_installMessage.RootPath + "\\server\\bdasystem\\WEB-INF\\bdasystem.properties");
                 using (FileStream fs = File.Create(_installMessage.RootPath + "\\server\\bdasystem\\WEB-INF\\bdasystem.properties"))
                 {
-                    byte[] bts = Resources.bdasystem;
+                    byte[] bts = Properties.Resources.bdasystem;
                     string content = System.Text.Encoding.Default.GetString(bts).Replace("{port}", _installMessage.TomcatPort);
                     //替换版本号
                     content = Regex.Replace(content, @"(?<=version = )\d+(.\d+){3}", Assembly.GetExecutingAssembly().GetName().Version.ToString(), RegexOptions.IgnoreCase);
@@ -1137,7 +1138,7 @@ max_allowed_packet=10485760
                 File.Delete(_installMessage.RootPath + "\\server\\BusinessModel\\WEB-INF\\BusinessModel.properties");
                 using (FileStream fs = File.Create(_installMessage.RootPath + "\\server\\BusinessModel\\WEB-INF\\BusinessModel.properties"))
                 {
-                    byte[] bts = Resources.BusinessModel;
+                    byte[] bts = Properties.Resources.BusinessModel;
                     string content = System.Text.Encoding.Default.GetString(bts).Replace("{port}", _installMessage.TomcatPort);
                     Byte[] bts1 = System.Text.Encoding.Default.GetBytes(content);
                     fs.Write(bts1, 0, bts1.Length);
@@ -1149,7 +1150,7 @@ max_allowed_packet=10485760
                 File.Delete(_installMessage.RootPath + "\\server\\DataSource\\WEB-INF\\DataSource.properties");
                 using (FileStream fs = File.Create(_installMessage.RootPath + "\\server\\DataSource\\WEB-INF\\DataSource.properties"))
                 {
-                    byte[] bts = Resources.DataSource;
+                    byte[] bts = Properties.Resources.DataSource;
                     string content = System.Text.Encoding.Default.GetString(bts).Replace("{port}", _installMessage.TomcatPort);
                     Byte[] bts1 = System.Text.Encoding.Default.GetBytes(content);
                     fs.Write(bts1, 0, bts1.Length);
@@ -1161,7 +1162,7 @@ max_allowed_packet=10485760
                 File.Delete(_installMessage.RootPath + "\\server\\DataOrganize\\WEB-INF\\DataOrganize.properties");
                 using (FileStream fs = File.Create(_installMessage.RootPath + "\\server\\DataOrganize\\WEB-INF\\DataOrganize.properties"))
                 {
-                    byte[] bts = Resources.DataOrganize;
+                    byte[] bts = Properties.Resources.DataOrganize;
                     string content = System.Text.Encoding.Default.GetString(bts).Replace("{port}", _installMessage.TomcatPort);
                     Byte[] bts1 = System.Text.Encoding.Default.GetBytes(content);
                     fs.Write(bts1, 0, bts1.Length);
@@ -1173,7 +1174,7 @@ max_allowed_packet=10485760
                 File.Delete(_installMessage.RootPath + "\\server\\Report\\WEB-INF\\Report.properties");
                 using (FileStream fs = File.Create(_installMessage.RootPath + "\\server\\Report\\WEB-INF\\Report.properties"))
                 {
-                    byte[] bts = Resources.Report;
+                    byte[] bts = Properties.Resources.Report;
                     string content = System.Text.Encoding.Default.GetString(bts).Replace("{port}", _installMessage.TomcatPort);
                     Byte[] bts1 = System.Text.Encoding.Default.GetBytes(content);
                     fs.Write(bts1, 0, bts1.Length);

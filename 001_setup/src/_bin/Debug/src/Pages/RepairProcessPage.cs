@@ -1,5 +1,4 @@
 using VelsaZo.Dialogs;
-using VelsaZo.Resource;
 using VelsaZo.Utils;
 using System;
 using System.Collections.Generic;
