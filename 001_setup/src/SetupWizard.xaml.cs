@@ -118,6 +118,8 @@ namespace VelsaZo
                 {
                     _installMessage.RootPath = productionLocation.GetValue("InstallLocation") as string;
 
+                    _installMessage.TomcatPath = productionLocation.GetValue("TomcatPath") as string;
+
                     _installMessage.TomcatProtocol = productionLocation.GetValue("TomcatProtocol") as string;
                     if (string.IsNullOrEmpty(_installMessage.TomcatProtocol))
                     {
@@ -146,7 +148,7 @@ namespace VelsaZo
                     }
                     else
                     {
-                        _installMessage.DatabaseRootPassword = Utils.CommonUtil.AesDecrypt(dbPassword, "");
+                        _installMessage.DatabaseRootPassword = Utils.CommonUtil.AesDecrypt(dbPassword, "AES_KEY_16_CHARS");
                     }
 
                 }

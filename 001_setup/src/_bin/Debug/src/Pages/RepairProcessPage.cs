@@ -248,7 +248,7 @@ namespace VelsaZo.Pages
                         var mysqlPort = regeditSubKey.GetValue("MySQLPort") as string;
                         var userName = regeditSubKey.GetValue("DBUser") as string;
                         var password = regeditSubKey.GetValue("DBPWD") as string;
-                        password = CommonUtil.AesDecrypt(password, "AES_KEY_16_BYTES");
+                        password = CommonUtil.AesDecrypt(password, "AES_KEY_16_CHARS");
                         if (string.IsNullOrEmpty(mysqlPort))
                             mysqlPort = "3306";
                         if (string.IsNullOrEmpty(userName))
