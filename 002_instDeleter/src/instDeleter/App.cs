@@ -14,9 +14,9 @@ namespace IxreNix
     /// </summary>
     public partial class App : Application
     {
-        private const string TITLE = "云智算服务器卸载";
-        private const string MYSQL_SERVICENAME = "MySQL56_Yunzhisuan";
-        private const string TOMCAT_SERVICENAME = "Tomcat9_Yunzhisuan";
+        private const string TITLE = "elrelix服务器卸载";
+        private const string MYSQL_SERVICENAME = "MySQL56_Elmefen";
+        private const string TOMCAT_SERVICENAME = "Tomcat9_Elmefen";
         private string mSourcePath = string.Empty;
 
         private void Application_Startup(object sender, StartupEventArgs e)
@@ -26,7 +26,7 @@ namespace IxreNix
                 mSourcePath = GetSourcePath();
                 if (!string.IsNullOrEmpty(mSourcePath))
                 {
-                    if (MessageBox.Show("您确定要卸载云智算服务器吗？", TITLE, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
+                    if (MessageBox.Show("您确定要卸载elrelix服务器吗？", TITLE, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
                         DeleteRegedit();
 
@@ -36,7 +36,7 @@ namespace IxreNix
                         DeleteStartMenuShortcut();
 
                         DelectDir(mSourcePath + "\\server");
-                        MessageBox.Show("云智算服务器已成功地从您的计算机移除。", TITLE, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
+                        MessageBox.Show("elrelix服务器已成功地从您的计算机移除。", TITLE, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
 
                         DeleteItselfByCMD();
                     }
@@ -83,7 +83,7 @@ namespace IxreNix
         private string GetSourcePath()
         {
             string sourcePath = string.Empty;
-            RegistryKey serverKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\Yunzhisuan Server", false);
+            RegistryKey serverKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\Elmefen Server", false);
             if (serverKey != null)
             {
                 sourcePath = serverKey.GetValue("InstallLocation") as string;
@@ -118,15 +118,15 @@ namespace IxreNix
 
         private void DeleteStartMenuShortcut()
         {
-            const string shortcutName1 = "启动云智算服务.lnk";
-            const string shortcutName2 = "云智算Tomcat服务器.lnk";
+            const string shortcutName1 = "启动服务器.lnk";
+            const string shortcutName2 = "elrelixTomcat服务器.lnk";
             string programsFolder = "C:\\ProgramData\\Microsoft\\Windows\\Start Menu\\Programs";
-            if (Directory.Exists(programsFolder+"\\云智算"))
+            if (Directory.Exists(programsFolder+"\\elrelix"))
             {
-                File.Delete(programsFolder+"\\云智算\\"+shortcutName1);
-                File.Delete(programsFolder + "\\云智算\\" + shortcutName2);
+                File.Delete(programsFolder+"\\elrelix\\"+shortcutName1);
+                File.Delete(programsFolder + "\\elrelix\\" + shortcutName2);
 
-                var dirExitst = new DirectoryInfo(programsFolder + "\\云智算");
+                var dirExitst = new DirectoryInfo(programsFolder + "\\elrelix");
                 if (dirExitst.GetFileSystemInfos().Count() == 0)
                     dirExitst.Delete(true);
             }
@@ -135,7 +135,7 @@ namespace IxreNix
         private void DeleteRegedit()
         {
             RegistryKey currentUserKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
-            currentUserKey.DeleteSubKey("Yunzhisuan Server");
+            currentUserKey.DeleteSubKey("Elmefen Server");
             currentUserKey.Close();
         }
 
