@@ -21,9 +21,9 @@ namespace IWshRuntimeLibrary
 
     public interface IWshShortcut
     {
-        string TargetPath { get; set; }
-        string WorkingDirectory { get; set; }
-        string IconLocation { get; set; }
+        string TargetPath { set; }
+        string WorkingDirectory { set; }
+        string IconLocation { set; }
         void Save();
     }
 
@@ -43,19 +43,16 @@ namespace IWshRuntimeLibrary
 
         public string TargetPath
         {
-            get { return (string)Invoke(shortcut, "TargetPath", BindingFlags.GetProperty); }
             set { Invoke(shortcut, "TargetPath", BindingFlags.SetProperty, value); }
         }
 
         public string WorkingDirectory
         {
-            get { return (string)Invoke(shortcut, "WorkingDirectory", BindingFlags.GetProperty); }
             set { Invoke(shortcut, "WorkingDirectory", BindingFlags.SetProperty, value); }
         }
 
         public string IconLocation
         {
-            get { return (string)Invoke(shortcut, "IconLocation", BindingFlags.GetProperty); }
             set { Invoke(shortcut, "IconLocation", BindingFlags.SetProperty, value); }
         }
 
