@@ -51,18 +51,19 @@ namespace setup.Tests
         [Fact]
         public void PropertiesAreTrimmedAndMalformedLinesSkipped()
         {
-            const string content = "version = 1.0.0.0\r\n# 注释\r\nserver.port=8080\r\n\r\nurl = a=b\r\n  name =  elrelix  \r\n";
+            // 值里可以有等号；重复的键取最后一个（与 Java 读取 .properties 相同）
+            const string content = "version = 1.0.0.0\r\n# 注释\r\nserver.port=8080\r\n\r\nurl = a=b\r\n  name =  elrelix  \r\nserver.port = 8086\r\n";
 
             var fromString = CommonUtil.GetPropertiesFrom(content);
             var fromPath = CommonUtil.GetPropertiesFromPath(TempFile(content));
 
             foreach (var dic in new[] { fromString, fromPath })
             {
-                Assert.Equal(3, dic.Count);
+                Assert.Equal(4, dic.Count);
                 Assert.Equal("1.0.0.0", dic["version"]);
-                Assert.Equal("8080", dic["server.port"]);
+                Assert.Equal("8086", dic["server.port"]);
                 Assert.Equal("elrelix", dic["name"]);
-                Assert.False(dic.ContainsKey("url"));
+                Assert.Equal("a=b", dic["url"]);
             }
         }
 

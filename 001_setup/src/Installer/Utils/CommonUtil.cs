@@ -186,14 +186,16 @@ namespace VelsaZo.Utils
         public static Dictionary<string, string> GetPropertiesFromPath(string path)
         {
             Dictionary<string, string> dic = new Dictionary<string, string>();
-            StreamReader sr = new StreamReader(path, Encoding.UTF8);
-            String line = string.Empty;
-            while ((line = sr.ReadLine()) != null)
+            using (StreamReader sr = new StreamReader(path, Encoding.UTF8))
             {
-                string[] lineSplit = line.Split('=');
-                if (lineSplit.Length == 2)
+                String line = string.Empty;
+                while ((line = sr.ReadLine()) != null)
                 {
-                    dic.Add(lineSplit[0].Trim(), lineSplit[1].Trim());
+                    string[] lineSplit = line.Split(new[] { '=' }, 2);
+                    if (lineSplit.Length == 2)
+                    {
+                        dic[lineSplit[0].Trim()] = lineSplit[1].Trim();
+                    }
                 }
             }
             return dic;
@@ -206,10 +208,10 @@ namespace VelsaZo.Utils
             string[] strs = str.Split('\n');
             foreach (string s in strs)
             {
-                string[] lineSplit = s.Split('=');
+                string[] lineSplit = s.Split(new[] { '=' }, 2);
                 if (lineSplit.Length == 2)
                 {
-                    dic.Add(lineSplit[0].Trim(), lineSplit[1].Trim());
+                    dic[lineSplit[0].Trim()] = lineSplit[1].Trim();
                 }
             }
             return dic;
