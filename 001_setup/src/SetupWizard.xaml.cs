@@ -33,6 +33,7 @@ namespace VelsaZo
                 }
                 else
                 {
+                    productionLocation.Close();
                     var wizardLauncher = new UpdateWizardLauncher();
                     wizardLauncher.WizardReturn += wizardLauncher_WizardReturn;
                     Navigate(wizardLauncher);
@@ -150,6 +151,7 @@ namespace VelsaZo
                     {
                         _installMessage.DatabaseRootPassword = Utils.CommonUtil.AesDecrypt(dbPassword, "AES_KEY_16_CHARS");
                     }
+                    productionLocation.Close();
 
                 }
             }
