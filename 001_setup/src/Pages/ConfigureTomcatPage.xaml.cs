@@ -213,6 +213,7 @@ namespace VelsaZo.Pages
             SelectQuery Sq = new SelectQuery("select * from win32_logicaldisk");
             ManagementObjectSearcher objOSDetails = new ManagementObjectSearcher(Sq);
             ManagementObjectCollection osDetailsCollection = objOSDetails.Get();
+            this.tbkAvailableSpace.Text = string.Empty;
             if (osDetailsCollection != null && osDetailsCollection.Count > 0)
             {
                 foreach (ManagementObject mOb in osDetailsCollection)

@@ -37,6 +37,7 @@ namespace VelsaZo.Pages
             SelectQuery query = new SelectQuery("select * from win32_logicaldisk");
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
             ManagementObjectCollection collection = searcher.Get();
+            tbkAvailableSpace.Text = string.Empty;
             if (collection != null && collection.Count > 0)
             {
                 foreach (ManagementObject item in collection)
