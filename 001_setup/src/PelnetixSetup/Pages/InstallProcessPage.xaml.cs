@@ -1088,8 +1088,15 @@ max_allowed_packet=10485760
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                backgroundWorker.CancelAsync();
+                MessageBox.Show(
+                    "无法启动Tomcat9_Elmefen服务。" + ex.Message,
+                      "安装失败",
+                     MessageBoxButton.OK,
+                     MessageBoxImage.Hand,
+                     MessageBoxResult.OK);
             }
         }
         /// <summary>
@@ -1423,7 +1430,8 @@ max_allowed_packet=10485760
                         {
                             xmlHost.RemoveChild(element);
                         }
-                        if (modulesList.Contains(path.TrimStart(new char[] { '/' })) || "/selfAnalysis".Equals(path))
+                        if (modulesList.Contains(path.TrimStart(new char[] { '/' })) || "/selfAnalysis".Equals(path)
+                            || new[] { "/app/web", "/app/wap", "/app/client", "/app/integration", "/app/selfAnalysis" }.Contains(path))
                         {
                             xmlHost.RemoveChild(element);
                         }
@@ -1497,7 +1505,7 @@ max_allowed_packet=10485760
         private void InitDatabase()
         {
 
-            string conn_string = "server=" + _installMessage.DatabaseDomain + ";port=" + _installMessage.DatabasePort + ";user=root;password=" + _installMessage.DatabaseRootPassword + ";CharSet=utf8";
+            string conn_string = new MySqlConnectionStringBuilder { ["server"] = _installMessage.DatabaseDomain, ["port"] = _installMessage.DatabasePort, ["user"] = "root", ["password"] = _installMessage.DatabaseRootPassword, ["CharSet"] = "utf8" }.ConnectionString;
             using (MySqlConnection myConn = new MySqlConnection(conn_string))
             {
                 try
@@ -1581,6 +1589,13 @@ max_allowed_packet=10485760
                 }
                 catch (Exception e)
                 {
+                    backgroundWorker.CancelAsync();
+                    MessageBox.Show(
+                    e.Message,
+                      "安装失败",
+                     MessageBoxButton.OK,
+                     MessageBoxImage.Hand,
+                     MessageBoxResult.OK);
                 }
                 File.Delete(filePath);
             }
