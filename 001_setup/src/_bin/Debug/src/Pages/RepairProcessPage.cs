@@ -255,7 +255,7 @@ namespace VelsaZo.Pages
                             userName = "root";
                         if (string.IsNullOrEmpty(password))
                             password = "root";
-                        string strConn = "server=127.0.0.1;port=" + mysqlPort + ";user id=" + userName + ";password=" + password + ";database=pelnetix";
+                        string strConn = new MySql.Data.MySqlClient.MySqlConnectionStringBuilder { ["server"] = "127.0.0.1", ["port"] = mysqlPort, ["user id"] = userName, ["password"] = password, ["database"] = "pelnetix" }.ConnectionString;
                         //开始执行sql
                         foreach (FileInfo fileInfo in fileInfos)
                         {
@@ -723,37 +723,52 @@ namespace VelsaZo.Pages
                     Directory.Move(_installMessage.RootPath + @"\file", _installMessage.RootPath + @"\server\Report\WEB-INF\file");
                 }
                 //先判断images文件夹在根目录是否存在，如果存在就拷贝
-                DelectDir(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images");
-                Directory.Delete(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images");
+                if (Directory.Exists(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images"))
+                {
+                    DelectDir(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images");
+                    Directory.Delete(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images");
+                }
                 if (Directory.Exists(_installMessage.RootPath + @"\images"))
                 {
                     Directory.Move(_installMessage.RootPath + @"\images", _installMessage.RootPath + @"\server\bdasystem\WEB-INF\images");
                 }
                 //先判断reportResource文件夹在根目录是否存在，如果存在就拷贝
-                DelectDir(_installMessage.RootPath + @"\server\Report\WEB-INF\resource");
-                Directory.Delete(_installMessage.RootPath + @"\server\Report\WEB-INF\resource");
+                if (Directory.Exists(_installMessage.RootPath + @"\server\Report\WEB-INF\resource"))
+                {
+                    DelectDir(_installMessage.RootPath + @"\server\Report\WEB-INF\resource");
+                    Directory.Delete(_installMessage.RootPath + @"\server\Report\WEB-INF\resource");
+                }
                 if (Directory.Exists(_installMessage.RootPath + @"\reportResource"))
                 {
                     Directory.Move(_installMessage.RootPath + @"\reportResource", _installMessage.RootPath + @"\server\Report\WEB-INF\resource");
                 }
                 //先判断datasource_files文件夹在根目录是否存在，如果存在就拷贝
-                DelectDir(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files");
-                Directory.Delete(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files");
+                if (Directory.Exists(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files"))
+                {
+                    DelectDir(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files");
+                    Directory.Delete(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files");
+                }
                 if (Directory.Exists(_installMessage.RootPath + @"\datasource_files"))
                 {
                     Directory.Move(_installMessage.RootPath + @"\datasource_files", _installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files");
                 }
                 //先判断DataOrganize_files文件夹在根目录是否存在，如果存在就拷贝
-                DelectDir(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file");
-                Directory.Delete(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file");
+                if (Directory.Exists(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file"))
+                {
+                    DelectDir(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file");
+                    Directory.Delete(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file");
+                }
                 if (Directory.Exists(_installMessage.RootPath + @"\DataOrganize_files"))
                 {
                     Directory.Move(_installMessage.RootPath + @"\DataOrganize_files", _installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file");
                 }
 
                 //先判断fileDB文件夹在根目录是否存在，如果存在就拷贝
-                DelectDir(_installMessage.RootPath + @"\server\fileDB");
-                Directory.Delete(_installMessage.RootPath + @"\server\fileDB");
+                if (Directory.Exists(_installMessage.RootPath + @"\server\fileDB"))
+                {
+                    DelectDir(_installMessage.RootPath + @"\server\fileDB");
+                    Directory.Delete(_installMessage.RootPath + @"\server\fileDB");
+                }
                 if (Directory.Exists(_installMessage.RootPath + @"\fileDB"))
                 {
                     Directory.Move(_installMessage.RootPath + @"\fileDB", _installMessage.RootPath + @"\server\fileDB");
@@ -1055,6 +1070,8 @@ namespace VelsaZo.Pages
             String resourceName = "VelsaZo." + new AssemblyName(args.Name).Name + ".dll";
             using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             {
+                if (stream == null)
+                    return null;
                 Byte[] assemblyData = new Byte[stream.Length];
                 stream.Read(assemblyData, 0, assemblyData.Length);
                 return Assembly.Load(assemblyData);
