@@ -28,13 +28,12 @@ namespace IxreNix
                 {
                     if (MessageBox.Show("您确定要卸载elrelix服务器吗？", TITLE, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
-                        DeleteRegedit();
-
                         RemoveMySqlService();
                         RemoveTomcatService();
 
                         DeleteStartMenuShortcut();
 
+                        DeleteRegedit();
                         DelectDir(mSourcePath + "\\server");
                         MessageBox.Show("elrelix服务器已成功地从您的计算机移除。", TITLE, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
 
@@ -62,6 +61,10 @@ namespace IxreNix
                         controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(15.0));
                     }
                 }
+                using (Process sc = Process.Start(new ProcessStartInfo("sc.exe", "delete " + MYSQL_SERVICENAME) { CreateNoWindow = true, UseShellExecute = false }))
+                {
+                    sc.WaitForExit();
+                }
             }
         }
 
@@ -76,6 +79,10 @@ namespace IxreNix
                         controller.Stop();
                         controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(15.0));
                     }
+                }
+                using (Process sc = Process.Start(new ProcessStartInfo("sc.exe", "delete " + TOMCAT_SERVICENAME) { CreateNoWindow = true, UseShellExecute = false }))
+                {
+                    sc.WaitForExit();
                 }
             }
         }
