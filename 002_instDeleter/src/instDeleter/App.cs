@@ -127,11 +127,17 @@ namespace IxreNix
         {
             const string shortcutName1 = "启动服务器.lnk";
             const string shortcutName2 = "elrelixTomcat服务器.lnk";
+            const string shortcutName3 = "elrelixWeb.lnk";
+            const string shortcutName4 = "证书管理.lnk";
+            const string shortcutName5 = "获取服务器硬件信息.lnk";
             string programsFolder = "C:\\ProgramData\\Microsoft\\Windows\\Start Menu\\Programs";
             if (Directory.Exists(programsFolder+"\\elrelix"))
             {
                 File.Delete(programsFolder+"\\elrelix\\"+shortcutName1);
                 File.Delete(programsFolder + "\\elrelix\\" + shortcutName2);
+                File.Delete(programsFolder + "\\elrelix\\" + shortcutName3);
+                File.Delete(programsFolder + "\\elrelix\\" + shortcutName4);
+                File.Delete(programsFolder + "\\elrelix\\" + shortcutName5);
 
                 var dirExitst = new DirectoryInfo(programsFolder + "\\elrelix");
                 if (dirExitst.GetFileSystemInfos().Count() == 0)
