@@ -54,7 +54,7 @@ namespace VelsaZo.Pages
                 string currentWebAppPath = root.GetValue("").ToString();
                 int start = currentWebAppPath.IndexOf('"');
                 int end = currentWebAppPath.IndexOf('"', start + 1);
-                Process.Start(currentWebAppPath.Substring(start + 1, end - 1), arg);
+                Process.Start(currentWebAppPath.Substring(start + 1, end - start - 1), arg);
             }
             catch
             {
