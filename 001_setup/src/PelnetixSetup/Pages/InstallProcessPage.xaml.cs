@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.ServiceProcess;
@@ -17,7 +18,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Navigation;
 using System.Xml;
-using Tiny.IO.Compression;
 
 namespace VelsaZo.Pages
 {

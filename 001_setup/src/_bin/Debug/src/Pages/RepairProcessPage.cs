@@ -616,7 +616,7 @@ namespace VelsaZo.Pages
                     }
                     try
                     {
-                        Tiny.IO.Compression.ZipFile.CreateFromDirectory(clientDirectoryInfo.FullName + "\\" + AppVars.gClientName, clientDirectoryInfo.FullName + "\\" + AppVars.gClientName + ".zip", Tiny.IO.Compression.CompressionLevel.Optimal, true);
+                        System.IO.Compression.ZipFile.CreateFromDirectory(clientDirectoryInfo.FullName + "\\" + AppVars.gClientName, clientDirectoryInfo.FullName + "\\" + AppVars.gClientName + ".zip", System.IO.Compression.CompressionLevel.Optimal, true);
                         DelectDir(clientDirectoryInfo.FullName + "\\" + AppVars.gClientName);
                         Directory.Delete(clientDirectoryInfo.FullName + "\\" + AppVars.gClientName);
                     }
@@ -1037,7 +1037,7 @@ namespace VelsaZo.Pages
                 var toPath = destFolder + "";
                 try
                 {
-                    Tiny.IO.Compression.ZipFile.ExtractToDirectory(path, toPath);//逆向还原
+                    System.IO.Compression.ZipFile.ExtractToDirectory(path, toPath);//逆向还原
                 }
                 catch (Exception)
                 {
