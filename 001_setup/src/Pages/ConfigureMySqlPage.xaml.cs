@@ -191,7 +191,7 @@ namespace VelsaZo.Pages
         }
 
         //遍历删除目录下的所有文件和文件夹
-        private void DelectDir(string srcPath)
+        private void DeleteDir(string srcPath)
         {
             DirectoryInfo dir = new DirectoryInfo(srcPath);
             FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();  //返回目录中所有文件和子目录

@@ -162,7 +162,7 @@ namespace VelsaZo.Pages
             return true;
         }
 
-        private void DelectDir(string srcPath)
+        private void DeleteDir(string srcPath)
         {
             DirectoryInfo dir = new DirectoryInfo(srcPath);
             FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();

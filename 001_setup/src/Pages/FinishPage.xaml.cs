@@ -85,7 +85,7 @@ namespace VelsaZo.Pages
         {
             try
             {
-                string deskpath = GetDesptopPath();
+                string deskpath = GetDesktopPath();
 
                 IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShellClass();
                 IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(deskpath + "\\" + AppVars.gProductName + "Web.lnk");
@@ -100,7 +100,7 @@ namespace VelsaZo.Pages
             }
         }
 
-        private string GetDesptopPath()
+        private string GetDesktopPath()
         {
             string strPersonalPath = Environment.GetEnvironmentVariable("userprofile");
             return strPersonalPath + @"\Desktop";

@@ -204,7 +204,7 @@ max_allowed_packet=10485760
                                bool? retry;
                                do
                                {
-                                   DelectDir(_installMessage.MySqlPath);
+                                   DeleteDir(_installMessage.MySqlPath);
                                    if (directoryInfo.Exists && directoryInfo.GetFileSystemInfos().Length != 0)
                                    {
                                        var flag = ShowRetryDialog("MySQL数据库被占用，无法覆盖。", "拷贝数据库文件");
@@ -380,7 +380,7 @@ max_allowed_packet=10485760
                        bool? retry;
                        do
                        {
-                           DelectDir(_installMessage.RootPath + "\\server");
+                           DeleteDir(_installMessage.RootPath + "\\server");
                            if (directoryInfo.Exists && directoryInfo.GetFileSystemInfos().Length != 0)
                            {
                                var flag = ShowRetryDialog(AppVars.gProductName + "服务器被占用，无法覆盖。", "拷贝" + AppVars.gProductName + "服务器文件");
@@ -491,7 +491,7 @@ max_allowed_packet=10485760
                                bool? retry;
                                do
                                {
-                                   DelectDir(_installMessage.TomcatPath);
+                                   DeleteDir(_installMessage.TomcatPath);
                                    if (directoryInfo.Exists && directoryInfo.GetFileSystemInfos().Length != 0)
                                    {
                                        var flag = ShowRetryDialog("Tomcat被占用，无法覆盖。", "拷贝Tomcat服务器文件");
@@ -631,7 +631,7 @@ max_allowed_packet=10485760
                        bool? retry;
                        do
                        {
-                           DelectDir(directoryInfo.FullName);
+                           DeleteDir(directoryInfo.FullName);
                            if (directoryInfo.Exists && directoryInfo.GetFileSystemInfos().Length != 0)
                            {
                                var flag = ShowRetryDialog("客户端安装包文件被占用，无法覆盖。", "拷贝客户端安装包文件");
@@ -679,7 +679,7 @@ max_allowed_packet=10485760
                    try
                    {
                        ZipFile.CreateFromDirectory(directoryInfo.FullName + "\\" + AppVars.gClientName, directoryInfo.FullName + "\\" + AppVars.gClientName + ".zip", CompressionLevel.Optimal, true);
-                       DelectDir(directoryInfo.FullName + "\\" + AppVars.gClientName);
+                       DeleteDir(directoryInfo.FullName + "\\" + AppVars.gClientName);
                        Directory.Delete(directoryInfo.FullName + "\\" + AppVars.gClientName);
                    }
                    catch
@@ -1578,7 +1578,7 @@ max_allowed_packet=10485760
                 string foldName = fileName.Replace(".zip", "");
                 if (Directory.Exists(destFolder + "\\" + foldName))
                 {
-                    DelectDir(destFolder + "\\" + foldName);
+                    DeleteDir(destFolder + "\\" + foldName);
                 }
                 string filePath = destFolder + "\\" + fileName;
                 string fileToUnZip = destFolder.ToString();
@@ -1601,7 +1601,7 @@ max_allowed_packet=10485760
             }
         }
 
-        public void DelectDir(string srcPath)
+        public void DeleteDir(string srcPath)
         {
 
             DirectoryInfo dir = new DirectoryInfo(srcPath);
@@ -1625,7 +1625,7 @@ max_allowed_packet=10485760
                 }
             }
         }
-        private bool? IsUseed(string srcPath)
+        private bool? IsUsed(string srcPath)
         {
             Queue<DirectoryInfo> queue = new Queue<DirectoryInfo>();
             queue.Enqueue(new DirectoryInfo(srcPath));

@@ -399,7 +399,7 @@ namespace VelsaZo.Pages
                 //先判断images文件夹在根目录是否存在，如果存在就删除
                 if (Directory.Exists(_installMessage.RootPath + @"\images"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\images");
+                    DeleteDir(_installMessage.RootPath + @"\images");
                     Directory.Delete(_installMessage.RootPath + @"\images");
                 }
                 //判断images文件是否存在
@@ -410,7 +410,7 @@ namespace VelsaZo.Pages
                 //先判断reportResource文件夹在根目录是否存在，如果存在就删除
                 if (Directory.Exists(_installMessage.RootPath + @"\reportResource"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\reportResource");
+                    DeleteDir(_installMessage.RootPath + @"\reportResource");
                     Directory.Delete(_installMessage.RootPath + @"\reportResource");
                 }
                 //判断reportResource文件是否存在
@@ -421,7 +421,7 @@ namespace VelsaZo.Pages
                 //先判断file文件夹在根目录是否存在，如果存在就删除
                 if (Directory.Exists(_installMessage.RootPath + @"\file"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\file");
+                    DeleteDir(_installMessage.RootPath + @"\file");
                     Directory.Delete(_installMessage.RootPath + @"\file");
                 }
                 if (Directory.Exists(_installMessage.RootPath + @"\server\Report\WEB-INF\file"))
@@ -441,7 +441,7 @@ namespace VelsaZo.Pages
                 //先判断datasource_files文件夹在根目录是否存在，如果存在就删除
                 if (Directory.Exists(_installMessage.RootPath + @"\datasource_files"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\datasource_files");
+                    DeleteDir(_installMessage.RootPath + @"\datasource_files");
                     Directory.Delete(_installMessage.RootPath + @"\datasource_files");
                 }
                 //判断datasource_files文件夹是否存在
@@ -452,7 +452,7 @@ namespace VelsaZo.Pages
                 //先判断DataOrganize_files文件夹在根目录是否存在，如果存在就删除
                 if (Directory.Exists(_installMessage.RootPath + @"\DataOrganize_files"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\DataOrganize_files");
+                    DeleteDir(_installMessage.RootPath + @"\DataOrganize_files");
                     Directory.Delete(_installMessage.RootPath + @"\DataOrganize_files");
                 }
                 //判断DataOrganize_files文件是否存在
@@ -464,7 +464,7 @@ namespace VelsaZo.Pages
                 //先判断fileDB文件夹在根目录是否存在，如果存在就删除
                 if (Directory.Exists(_installMessage.RootPath + @"\fileDB"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\fileDB");
+                    DeleteDir(_installMessage.RootPath + @"\fileDB");
                     Directory.Delete(_installMessage.RootPath + @"\fileDB");
                 }
                 //判断fileDB文件是否存在
@@ -554,7 +554,7 @@ namespace VelsaZo.Pages
                 bool? result = false;
                 do
                 {
-                    DelectDir(_installMessage.RootPath + @"\server");
+                    DeleteDir(_installMessage.RootPath + @"\server");
                     if (directoryInfoServer.Exists && directoryInfoServer.GetFileSystemInfos().Length > 0)
                     {
                         if (ShowRetryDialog(AppVars.gProductName + @"服务器被占用，无法覆盖。", "拷贝" + AppVars.gProductName + "服务器文件"))
@@ -617,7 +617,7 @@ namespace VelsaZo.Pages
                     try
                     {
                         System.IO.Compression.ZipFile.CreateFromDirectory(clientDirectoryInfo.FullName + "\\" + AppVars.gClientName, clientDirectoryInfo.FullName + "\\" + AppVars.gClientName + ".zip", System.IO.Compression.CompressionLevel.Optimal, true);
-                        DelectDir(clientDirectoryInfo.FullName + "\\" + AppVars.gClientName);
+                        DeleteDir(clientDirectoryInfo.FullName + "\\" + AppVars.gClientName);
                         Directory.Delete(clientDirectoryInfo.FullName + "\\" + AppVars.gClientName);
                     }
                     catch
@@ -715,7 +715,7 @@ namespace VelsaZo.Pages
                 //先判断file文件夹在根目录是否存在，如果存在就拷贝
                 if (Directory.Exists(_installMessage.RootPath + @"\server\Report\WEB-INF\file"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\server\Report\WEB-INF\file");
+                    DeleteDir(_installMessage.RootPath + @"\server\Report\WEB-INF\file");
                     Directory.Delete(_installMessage.RootPath + @"\server\Report\WEB-INF\file");
                 }
                 if (Directory.Exists(_installMessage.RootPath + @"\file"))
@@ -725,7 +725,7 @@ namespace VelsaZo.Pages
                 //先判断images文件夹在根目录是否存在，如果存在就拷贝
                 if (Directory.Exists(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images");
+                    DeleteDir(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images");
                     Directory.Delete(_installMessage.RootPath + @"\server\bdasystem\WEB-INF\images");
                 }
                 if (Directory.Exists(_installMessage.RootPath + @"\images"))
@@ -735,7 +735,7 @@ namespace VelsaZo.Pages
                 //先判断reportResource文件夹在根目录是否存在，如果存在就拷贝
                 if (Directory.Exists(_installMessage.RootPath + @"\server\Report\WEB-INF\resource"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\server\Report\WEB-INF\resource");
+                    DeleteDir(_installMessage.RootPath + @"\server\Report\WEB-INF\resource");
                     Directory.Delete(_installMessage.RootPath + @"\server\Report\WEB-INF\resource");
                 }
                 if (Directory.Exists(_installMessage.RootPath + @"\reportResource"))
@@ -745,7 +745,7 @@ namespace VelsaZo.Pages
                 //先判断datasource_files文件夹在根目录是否存在，如果存在就拷贝
                 if (Directory.Exists(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files");
+                    DeleteDir(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files");
                     Directory.Delete(_installMessage.RootPath + @"\server\DataSource\WEB-INF\datasource_files");
                 }
                 if (Directory.Exists(_installMessage.RootPath + @"\datasource_files"))
@@ -755,7 +755,7 @@ namespace VelsaZo.Pages
                 //先判断DataOrganize_files文件夹在根目录是否存在，如果存在就拷贝
                 if (Directory.Exists(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file");
+                    DeleteDir(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file");
                     Directory.Delete(_installMessage.RootPath + @"\server\DataOrganize\WEB-INF\file");
                 }
                 if (Directory.Exists(_installMessage.RootPath + @"\DataOrganize_files"))
@@ -766,7 +766,7 @@ namespace VelsaZo.Pages
                 //先判断fileDB文件夹在根目录是否存在，如果存在就拷贝
                 if (Directory.Exists(_installMessage.RootPath + @"\server\fileDB"))
                 {
-                    DelectDir(_installMessage.RootPath + @"\server\fileDB");
+                    DeleteDir(_installMessage.RootPath + @"\server\fileDB");
                     Directory.Delete(_installMessage.RootPath + @"\server\fileDB");
                 }
                 if (Directory.Exists(_installMessage.RootPath + @"\fileDB"))
@@ -938,7 +938,7 @@ namespace VelsaZo.Pages
         /// <summary>
         /// 递归删除文件夹目录及文件
         /// </summary>
-        public void DelectDir(string srcPath)
+        public void DeleteDir(string srcPath)
         {
             DirectoryInfo dir = new DirectoryInfo(srcPath);
             //获取当前文件夹下的全部文件和文件夹
@@ -1031,7 +1031,7 @@ namespace VelsaZo.Pages
                 var folder = fileName.Replace(".zip", "");
                 if (Directory.Exists(destFolder + "\\" + folder))
                 {
-                    DelectDir(destFolder + "\\" + folder);
+                    DeleteDir(destFolder + "\\" + folder);
                 }
                 var path = destFolder + "\\" + fileName;
                 var toPath = destFolder + "";

@@ -34,7 +34,7 @@ namespace IxreNix
                         DeleteStartMenuShortcut();
 
                         DeleteRegedit();
-                        DelectDir(mSourcePath + "\\server");
+                        DeleteDir(mSourcePath + "\\server");
                         MessageBox.Show("elrelix服务器已成功地从您的计算机移除。", TITLE, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
 
                         DeleteItselfByCMD();
@@ -99,7 +99,7 @@ namespace IxreNix
             return sourcePath;
         }
 
-        public void DelectDir(string srcPath)
+        public void DeleteDir(string srcPath)
         {
             DirectoryInfo dir = new DirectoryInfo(srcPath);
             FileSystemInfo[] fileinfo = dir.GetFileSystemInfos();
