@@ -300,7 +300,7 @@ max_allowed_packet=10485760
 
                            if (!output.Contains("Service successfully installed."))
                            {
-                               var flag = ShowRetryDialog2(output + System.Environment.NewLine + "注：该操作有可能会被360等杀毒软件阻止，请关闭杀毒软件再重试。", "注册MySQL5.6失败");
+                               var flag = ShowCommandOutputRetryDialog(output + System.Environment.NewLine + "注：该操作有可能会被360等杀毒软件阻止，请关闭杀毒软件再重试。", "注册MySQL5.6失败");
                                if (flag)
                                {
                                    continue;
@@ -788,13 +788,13 @@ max_allowed_packet=10485760
             }
             return retry.Value;
         }
-        private bool ShowRetryDialog2(string tipContent, string tipTitle)
+        private bool ShowCommandOutputRetryDialog(string tipContent, string tipTitle)
         {
             bool? retry = null;
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                          new ThreadStart(() =>
                          {
-                             var retryDialog = new RetryDialog2() { Owner = Application.Current.MainWindow, TipContent = tipContent, TipTitle = tipTitle };
+                             var retryDialog = new CommandOutputRetryDialog() { Owner = Application.Current.MainWindow, TipContent = tipContent, TipTitle = tipTitle };
                              var res = retryDialog.ShowDialog();
                              if (res == true)
                              {
@@ -905,7 +905,7 @@ max_allowed_packet=10485760
 
                     if (!output.Contains("Service successfully installed."))
                     {
-                        var r = ShowRetryDialog2(output + System.Environment.NewLine + "注：该操作有可能会被360等杀毒软件阻止，请关闭杀毒软件再重试。", "注册MySQL5.6失败");
+                        var r = ShowCommandOutputRetryDialog(output + System.Environment.NewLine + "注：该操作有可能会被360等杀毒软件阻止，请关闭杀毒软件再重试。", "注册MySQL5.6失败");
                         if (r)
                         {
                             continue;
@@ -1294,7 +1294,7 @@ max_allowed_packet=10485760
 
                     if (!output.Contains("The service 'Tomcat9_Elmefen' has been installed."))
                     {
-                        var r = ShowRetryDialog2(output + System.Environment.NewLine + "注：该操作有可能会被360等杀毒软件阻止，请关闭杀毒软件再重试。", "注册Tomcat9失败");
+                        var r = ShowCommandOutputRetryDialog(output + System.Environment.NewLine + "注：该操作有可能会被360等杀毒软件阻止，请关闭杀毒软件再重试。", "注册Tomcat9失败");
                         if (r)
                         {
                             continue;
