@@ -21,7 +21,7 @@ namespace VelsaZo.Pages
             InitializeComponent();
 
             tbkTip.Text = "请选择MySQL数据库的安装路径，以及设置其运行端口、root用户的初始密码和" + AppVars.gProductName + "系统连接该数据库的账号和密码。";
-            gbCalvonorUser.Header = AppVars.gProductName + " 用户账户";
+            gbProductUser.Header = AppVars.gProductName + " 用户账户";
 
             txtMySqlPath.Text = "C:\\" + AppVars.gCompanyName_en;
             txtUserName.Text = AppVars.gCompanyName_en;

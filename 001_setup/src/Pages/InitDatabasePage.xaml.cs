@@ -20,7 +20,7 @@ namespace VelsaZo.Pages
             AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
             InitializeComponent();
             chkNeedInit.Content = "初始化" + AppVars.gProductName + "系统数据库";
-            gbCalvonorUser.Header = AppVars.gProductName + " 用户账户";
+            gbProductUser.Header = AppVars.gProductName + " 用户账户";
     		tbkTip.Text=AppVars.gProductName + "将使用您已安装的MySQL数据库来存储系统数据，请指定数据库的连接属性。";
             _installMessage = installMessage;
             grid.Background = new SolidColorBrush(SystemColors.ControlColor);
