@@ -49,7 +49,7 @@ namespace VelsaZo.Pages
                     //驱动器的名字
                     string deviceid = item["DeviceID"].ToString();
                     //设置成只取MySQL安装目录的磁盘空间
-                    if (txtMySqlPath.Text.Trim().StartsWith(item["DeviceID"].ToString()))
+                    if (txtMySqlPath.Text.Trim().StartsWith(deviceid))
                     {
                         tbkAvailableSpace.Text = "可用空间：" + GetSpaceString(Convert.ToDouble(item["FreeSpace"]));
                     }

@@ -210,42 +210,42 @@ namespace VelsaZo.Pages
 
         private void GetAvailableSpace()
         {
-            SelectQuery Sq = new SelectQuery("select * from win32_logicaldisk");
-            ManagementObjectSearcher objOSDetails = new ManagementObjectSearcher(Sq);
-            ManagementObjectCollection osDetailsCollection = objOSDetails.Get();
+            SelectQuery query = new SelectQuery("select * from win32_logicaldisk");
+            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
+            ManagementObjectCollection collection = searcher.Get();
             this.tbkAvailableSpace.Text = string.Empty;
-            if (osDetailsCollection != null && osDetailsCollection.Count > 0)
+            if (collection != null && collection.Count > 0)
             {
-                foreach (ManagementObject mOb in osDetailsCollection)
+                foreach (ManagementObject item in collection)
                 {
-                    int DriveTypeI = Convert.ToInt32(mOb["DriveType"]);
-                    if (DriveTypeI != Convert.ToInt32(DriveType.Fixed))
+                    int driveType = Convert.ToInt32(item["DriveType"]);
+                    if (driveType != Convert.ToInt32(DriveType.Fixed))
                         continue;
 
-                    string letter = mOb["DeviceID"].ToString();
-                    if (txtTomcatPath.Text.Trim().StartsWith(mOb["DeviceID"].ToString()))
+                    string letter = item["DeviceID"].ToString();
+                    if (txtTomcatPath.Text.Trim().StartsWith(letter))
                     {
-                        this.tbkAvailableSpace.Text = "可用空间：" +  GetSpaceString(Convert.ToDouble(mOb["FreeSpace"]));
+                        this.tbkAvailableSpace.Text = "可用空间：" +  GetSpaceString(Convert.ToDouble(item["FreeSpace"]));
                     }
                 }
             }
         }
         private string GetSpaceString(double space)
         {
-            List<string> sss = new List<string>();
-            sss.Add("B");
-            sss.Add("KB");
-            sss.Add("MB");
-            sss.Add("GB");
-            sss.Add("TB");
-            sss.Add("PB");
-            int k = 0;
-            while (space > 1000 && k < sss.Count - 1)
+            List<string> units = new List<string>();
+            units.Add("B");
+            units.Add("KB");
+            units.Add("MB");
+            units.Add("GB");
+            units.Add("TB");
+            units.Add("PB");
+            int index = 0;
+            while (space > 1000 && index < units.Count - 1)
             {
                 space /= 1024;
-                k++;
+                index++;
             }
-            return Math.Round(space, 1).ToString() + sss[k];
+            return Math.Round(space, 1).ToString() + units[index];
         }    
     }    
 }
