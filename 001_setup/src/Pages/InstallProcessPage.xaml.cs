@@ -153,15 +153,15 @@ max_allowed_packet=10485760
                {
                    try
                    {
-                       string ee = Environment.GetEnvironmentVariable("ComSpec");
-                       string fe = ee.Remove(ee.LastIndexOf("\\"));
-                       if (!File.Exists(fe + "\\msvcp100.dll"))
+                       string comSpec = Environment.GetEnvironmentVariable("ComSpec");
+                       string systemFolder = comSpec.Remove(comSpec.LastIndexOf("\\"));
+                       if (!File.Exists(systemFolder + "\\msvcp100.dll"))
                        {
-                           CopyDirectory(new FileMessage { FileName = "msvcp100.dll", Content = Properties.Resources.msvcp100, NeedUnzip = false }, new DirectoryInfo(fe));
+                           CopyDirectory(new FileMessage { FileName = "msvcp100.dll", Content = Properties.Resources.msvcp100, NeedUnzip = false }, new DirectoryInfo(systemFolder));
                        }
-                       if (!File.Exists(fe + "\\msvcr100.dll"))
+                       if (!File.Exists(systemFolder + "\\msvcr100.dll"))
                        {
-                           CopyDirectory(new FileMessage { FileName = "msvcr100.dll", Content = Properties.Resources.msvcr100, NeedUnzip = false }, new DirectoryInfo(fe));
+                           CopyDirectory(new FileMessage { FileName = "msvcr100.dll", Content = Properties.Resources.msvcr100, NeedUnzip = false }, new DirectoryInfo(systemFolder));
                        }
 
                    }
@@ -193,8 +193,8 @@ max_allowed_packet=10485760
 
                             }));
                        //拷贝MySQL
-                       FileInfo zipFileInfo2 = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "MySQL56.zip");
-                       if (zipFileInfo2.Exists)
+                       FileInfo mySqlZipFileInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "MySQL56.zip");
+                       if (mySqlZipFileInfo.Exists)
                        {
                            //检测是否有文件正在使用
                            DirectoryInfo directoryInfo = new DirectoryInfo(_installMessage.MySqlPath);
@@ -231,7 +231,7 @@ max_allowed_packet=10485760
                                    return;
                                }
                            }
-                           CopyDirectory(new FileMessage { FileName = "MySQL56.zip", Content = zipFileInfo2, NeedUnzip = true }, new DirectoryInfo(_installMessage.MySqlPath.Remove(_installMessage.MySqlPath.LastIndexOf("\\MySQL56"), 8)));
+                           CopyDirectory(new FileMessage { FileName = "MySQL56.zip", Content = mySqlZipFileInfo, NeedUnzip = true }, new DirectoryInfo(_installMessage.MySqlPath.Remove(_installMessage.MySqlPath.LastIndexOf("\\MySQL56"), 8)));
                        }
                        else
                        {
@@ -368,8 +368,8 @@ max_allowed_packet=10485760
                      tbDescription.Text = "正在拷贝服务器文件";
                  }));
                //拷贝服务器文件
-               FileInfo zipFileInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "Server Components.zip");
-               if (zipFileInfo.Exists)
+               FileInfo serverZipFileInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "Server Components.zip");
+               if (serverZipFileInfo.Exists)
                {
                    //检测是否有文件正在使用
                    DirectoryInfo directoryInfo = new DirectoryInfo(_installMessage.RootPath + "\\server");
@@ -407,7 +407,7 @@ max_allowed_packet=10485760
                            return;
                        }
                    }
-                   CopyDirectory(new FileMessage { FileName = "Server Components.zip", Content = zipFileInfo, NeedUnzip = true }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
+                   CopyDirectory(new FileMessage { FileName = "Server Components.zip", Content = serverZipFileInfo, NeedUnzip = true }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
                    CopyDirectory(new FileMessage { FileName = "uninst.exe", Content = Properties.Resources.uninst }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
                    CopyDirectory(new FileMessage { FileName = "uninst.exe.config", Content = Properties.Resources.uninst_exe }, new DirectoryInfo(_installMessage.RootPath + "\\server"));
 
@@ -480,8 +480,8 @@ max_allowed_packet=10485760
                               tbDescription.Text = "正在拷贝Tomcat文件";
                           }));
                        //拷贝tomcat
-                       FileInfo zipFileInfo3 = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "tomcat9.zip");
-                       if (zipFileInfo3.Exists)
+                       FileInfo tomcatZipFileInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "tomcat9.zip");
+                       if (tomcatZipFileInfo.Exists)
                        {
                            //检测是否有文件正在使用
                            DirectoryInfo directoryInfo = new DirectoryInfo(_installMessage.TomcatPath);
@@ -518,7 +518,7 @@ max_allowed_packet=10485760
                                    return;
                                }
                            }
-                           CopyDirectory(new FileMessage { FileName = "tomcat9.zip", Content = zipFileInfo3, NeedUnzip = true }, new DirectoryInfo(_installMessage.TomcatPath.Remove(_installMessage.TomcatPath.LastIndexOf("\\tomcat9"), 8)));
+                           CopyDirectory(new FileMessage { FileName = "tomcat9.zip", Content = tomcatZipFileInfo, NeedUnzip = true }, new DirectoryInfo(_installMessage.TomcatPath.Remove(_installMessage.TomcatPath.LastIndexOf("\\tomcat9"), 8)));
                        }
                        else
                        {
