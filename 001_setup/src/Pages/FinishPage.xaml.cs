@@ -47,7 +47,7 @@ namespace VelsaZo.Pages
             if (tb.SelectionLength > 0)
                 return;
 
-            var arg = (sender as System.Windows.Controls.TextBox).Text;
+            var arg = tb.Text;
             try
             {
                 Microsoft.Win32.RegistryKey root = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"http\shell\open\command\");

@@ -110,9 +110,7 @@ max_allowed_packet=10485760
 
         private static System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            var missAssemblies = args.Name;
-            var name = "VelsaZo.{0}.dll";
-            name = string.Format(name, new AssemblyName(missAssemblies).Name);
+            var name = string.Format("VelsaZo.{0}.dll", new AssemblyName(args.Name).Name);
 
             using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(name))
             {
@@ -296,7 +294,7 @@ max_allowed_packet=10485760
                            p.StandardInput.WriteLine("exit");
 
                            //获取cmd窗口的输出信息
-                           string output = p.StandardOutput.ReadToEnd().ToString();
+                           string output = p.StandardOutput.ReadToEnd();
 
                            if (!output.Contains("Service successfully installed."))
                            {
@@ -441,12 +439,6 @@ max_allowed_packet=10485760
                    e1.Cancel = true;
                    return;
                }
-
-               this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
-                    new ThreadStart(() =>
-                    {
-                        double v = prgDetection.Value;
-                    }));
 
                bool? res;
                do
@@ -862,7 +854,7 @@ max_allowed_packet=10485760
                         p.StandardInput.WriteLine("exit");
 
                         //获取cmd窗口的输出信息
-                        string output = p.StandardOutput.ReadToEnd().ToString();
+                        p.StandardOutput.ReadToEnd();
                     }
                 }
             }
@@ -901,7 +893,7 @@ max_allowed_packet=10485760
                     p.StandardInput.WriteLine("exit");
 
                     //获取cmd窗口的输出信息
-                    string output = p.StandardOutput.ReadToEnd().ToString();
+                    string output = p.StandardOutput.ReadToEnd();
 
                     if (!output.Contains("Service successfully installed."))
                     {
@@ -1250,7 +1242,7 @@ max_allowed_packet=10485760
                         p.StandardInput.WriteLine("exit");
 
                         //获取cmd窗口的输出信息
-                        string output = p.StandardOutput.ReadToEnd().ToString();
+                        p.StandardOutput.ReadToEnd();
                     }
                 }
             }
@@ -1290,7 +1282,7 @@ max_allowed_packet=10485760
                     p.StandardInput.WriteLine("exit");
 
                     //获取cmd窗口的输出信息
-                    string output = p.StandardOutput.ReadToEnd().ToString();
+                    string output = p.StandardOutput.ReadToEnd();
 
                     if (!output.Contains("The service 'Tomcat9_Elmefen' has been installed."))
                     {
@@ -1359,7 +1351,7 @@ max_allowed_packet=10485760
                 p.StandardInput.WriteLine("exit");
 
                 //获取cmd窗口的输出信息
-                string output = p.StandardOutput.ReadToEnd().ToString();
+                p.StandardOutput.ReadToEnd();
 
             }
             catch (Exception ex)
@@ -1620,7 +1612,7 @@ max_allowed_packet=10485760
                         File.Delete(i.FullName);      //删除指定文件
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }
@@ -1754,14 +1746,12 @@ max_allowed_packet=10485760
                     shortcut.Save();
 
                     //启动web界面
-                    var shell1 = new IWshRuntimeLibrary.WshShell();
                     var shortcut1 = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(programPath + "\\" + AppVars.gProductName + "\\" + AppVars.gProductName + "Web.lnk");
                     shortcut1.TargetPath = "http://127.0.0.1:" + _installMessage.TomcatPort + @"\app\web";
                     shortcut1.IconLocation = _installMessage.RootPath + @"\server\app\web\web.ico";
                     shortcut1.Save();
 
                     //获取证书管理
-                    var shell2 = new IWshRuntimeLibrary.WshShell();
                     var shortcut2 = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(programPath + "\\" + AppVars.gProductName + "\\证书管理.lnk");
                     shortcut2.TargetPath = "http://sales.example/salesweb";
                     shortcut2.IconLocation = _installMessage.RootPath + @"\server\app\web\certificate.ico";
@@ -1770,13 +1760,12 @@ max_allowed_packet=10485760
 
 
                     // 服务器机器码
-                    var shell4 = new IWshRuntimeLibrary.WshShell();
                     var shortcut4 = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(programPath + "\\" + AppVars.gProductName + "\\获取服务器硬件信息.lnk");
                     shortcut4.TargetPath = "http://127.0.0.1:" + _installMessage.TomcatPort + @"\app\web\html\hardwareInfo\hardwareInfo.html";
                     shortcut4.IconLocation = _installMessage.RootPath + @"\server\app\web\hardwareInfo.ico";
                     shortcut4.Save();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 { }
             }
         }

@@ -356,19 +356,16 @@ namespace VelsaZo.Pages
                 shortcut.WorkingDirectory = _installMessage.TomcatPath + @"\bin";
                 shortcut.Save();
                 //web图标快捷方式
-                IWshRuntimeLibrary.WshShell shell1 = new IWshRuntimeLibrary.WshShellClass();
                 IWshRuntimeLibrary.IWshShortcut shortcut1 = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(startMenuPath + @"\云智算\云智算Web.lnk");
                 shortcut1.TargetPath = @"http://127.0.0.1:" + _installMessage.TomcatPort + @"\app\web";
                 shortcut1.IconLocation = _installMessage.RootPath + @"\server\web\web.ico";
                 shortcut1.Save();
                 //证书管理快捷方式
-                IWshRuntimeLibrary.WshShell shell2 = new IWshRuntimeLibrary.WshShellClass();
                 IWshRuntimeLibrary.IWshShortcut shortcut2 = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(startMenuPath + @"\云智算\证书管理.lnk");
                 shortcut2.TargetPath = @"http://sales.elmefen.com:8081/salesweb";
                 shortcut2.IconLocation = _installMessage.RootPath + @"\server\app\web\certificate.ico";
                 shortcut2.Save();
                 //硬件信息快捷方式
-                IWshRuntimeLibrary.WshShell shell3 = new IWshRuntimeLibrary.WshShellClass();
                 IWshRuntimeLibrary.IWshShortcut shortcut3 = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(startMenuPath + @"\云智算\获取服务器硬件信息.lnk");
                 shortcut3.TargetPath = @"http://127.0.0.1:" + _installMessage.TomcatPort + @"\app\web\html\hardwareInfo\hardwareInfo.html";
                 shortcut3.IconLocation = _installMessage.RootPath + @"\server\app\web\hardwareInfo.ico";
@@ -1037,7 +1034,7 @@ namespace VelsaZo.Pages
                 var toPath = destFolder + "";
                 try
                 {
-                    System.IO.Compression.ZipFile.ExtractToDirectory(path, toPath);//逆向还原
+                    System.IO.Compression.ZipFile.ExtractToDirectory(path, toPath);
                 }
                 catch (Exception)
                 {

@@ -150,21 +150,18 @@ namespace VelsaZo.Utils
 
 
                 //浏览器
-                WshShell shell2 = new WshShellClass();
                 IWshShortcut shortcut2 = (IWshShortcut)shell.CreateShortcut(path + "\\" + AppVars.gProductName + "\\" + AppVars.gProductName + "Web.lnk");
                 shortcut2.TargetPath = @"http://127.0.0.1:" + _installMessage.TomcatPort + "/app/web";
                 shortcut2.IconLocation = _installMessage.RootPath + @"\server\app\web\web.ico";
                 shortcut2.Save();
 
                 //证书管理
-                WshShell shell3 = new WshShellClass();
                 IWshShortcut shortcut3 = (IWshShortcut)shell.CreateShortcut(path + "\\" + AppVars.gProductName + "\\证书管理.lnk");
                 shortcut3.TargetPath = @"http://sales.elmefen.example/salesweb";
                 shortcut3.IconLocation = _installMessage.RootPath + @"\server\app\web\certificate.ico";
                 shortcut3.Save();
 
                 //获取硬件信息
-                WshShell shell4 = new WshShellClass();
                 IWshShortcut shortcut4 = (IWshShortcut)shell.CreateShortcut(path + "\\" + AppVars.gProductName + "\\获取服务器硬件信息.lnk");
                 shortcut4.TargetPath = @"http://127.0.0.1:" + _installMessage.TomcatPort + "/app/web/html/hardwareInfo/hardwareInfo.html";
                 shortcut4.IconLocation = _installMessage.RootPath + @"\server\app\web\hardwareInfo.ico";
