@@ -1436,35 +1436,35 @@ max_allowed_packet=10485760
                         xmlContext.SetAttribute("reloadable", "false");
                         xmlHost.AppendChild(xmlContext);
                     }
-                    XmlElement xmlContext1 = xmlDoc.CreateElement("Context");
-                    xmlContext1.SetAttribute("path", "/app/web");
-                    xmlContext1.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/web");
-                    xmlContext1.SetAttribute("reloadable", "false");
-                    xmlHost.AppendChild(xmlContext1);
+                    XmlElement xmlWebContext = xmlDoc.CreateElement("Context");
+                    xmlWebContext.SetAttribute("path", "/app/web");
+                    xmlWebContext.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/web");
+                    xmlWebContext.SetAttribute("reloadable", "false");
+                    xmlHost.AppendChild(xmlWebContext);
 
-                    XmlElement xmlContext2 = xmlDoc.CreateElement("Context");
-                    xmlContext2.SetAttribute("path", "/app/wap");
-                    xmlContext2.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/wap");
-                    xmlContext2.SetAttribute("reloadable", "false");
-                    xmlHost.AppendChild(xmlContext2);
+                    XmlElement xmlWapContext = xmlDoc.CreateElement("Context");
+                    xmlWapContext.SetAttribute("path", "/app/wap");
+                    xmlWapContext.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/wap");
+                    xmlWapContext.SetAttribute("reloadable", "false");
+                    xmlHost.AppendChild(xmlWapContext);
 
-                    XmlElement xmlContext3 = xmlDoc.CreateElement("Context");
-                    xmlContext3.SetAttribute("path", "/app/client");
-                    xmlContext3.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/client");
-                    xmlContext3.SetAttribute("reloadable", "false");
-                    xmlHost.AppendChild(xmlContext3);
+                    XmlElement xmlClientContext = xmlDoc.CreateElement("Context");
+                    xmlClientContext.SetAttribute("path", "/app/client");
+                    xmlClientContext.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/client");
+                    xmlClientContext.SetAttribute("reloadable", "false");
+                    xmlHost.AppendChild(xmlClientContext);
 
-                    XmlElement xmlContext5 = xmlDoc.CreateElement("Context");
-                    xmlContext5.SetAttribute("path", "/app/integration");
-                    xmlContext5.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/integration");
-                    xmlContext5.SetAttribute("reloadable", "false");
-                    xmlHost.AppendChild(xmlContext5);
+                    XmlElement xmlIntegrationContext = xmlDoc.CreateElement("Context");
+                    xmlIntegrationContext.SetAttribute("path", "/app/integration");
+                    xmlIntegrationContext.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/integration");
+                    xmlIntegrationContext.SetAttribute("reloadable", "false");
+                    xmlHost.AppendChild(xmlIntegrationContext);
 
-                    XmlElement xmlContext6 = xmlDoc.CreateElement("Context");
-                    xmlContext6.SetAttribute("path", "/app/selfAnalysis");
-                    xmlContext6.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/selfAnalysis");
-                    xmlContext6.SetAttribute("reloadable", "false");
-                    xmlHost.AppendChild(xmlContext6);
+                    XmlElement xmlSelfAnalysisContext = xmlDoc.CreateElement("Context");
+                    xmlSelfAnalysisContext.SetAttribute("path", "/app/selfAnalysis");
+                    xmlSelfAnalysisContext.SetAttribute("docBase", _installMessage.RootPath.Replace('\\', '/') + "/server/app/selfAnalysis");
+                    xmlSelfAnalysisContext.SetAttribute("reloadable", "false");
+                    xmlHost.AppendChild(xmlSelfAnalysisContext);
 
                 }
                 else
