@@ -55,16 +55,16 @@ namespace VelsaZo.Utils
         /// </summary>
         public static string ReadTxtContent(string path)
         {
-            StringBuilder stringLogo = new StringBuilder();
+            StringBuilder content = new StringBuilder();
             using (StreamReader sr = new StreamReader(path, Encoding.UTF8))
             {
                 String line = null;
                 while ((line = sr.ReadLine()) != null)
                 {
-                    stringLogo.AppendLine(line);
+                    content.AppendLine(line);
                 }
             }
-            return stringLogo.ToString();
+            return content.ToString();
         }
         #endregion
 

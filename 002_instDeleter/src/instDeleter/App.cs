@@ -139,17 +139,17 @@ namespace IxreNix
                 File.Delete(programsFolder + "\\elrelix\\" + shortcutName4);
                 File.Delete(programsFolder + "\\elrelix\\" + shortcutName5);
 
-                var dirExitst = new DirectoryInfo(programsFolder + "\\elrelix");
-                if (dirExitst.GetFileSystemInfos().Count() == 0)
-                    dirExitst.Delete(true);
+                var productFolder = new DirectoryInfo(programsFolder + "\\elrelix");
+                if (productFolder.GetFileSystemInfos().Count() == 0)
+                    productFolder.Delete(true);
             }
         }
 
         private void DeleteRegedit()
         {
-            RegistryKey currentUserKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
-            currentUserKey.DeleteSubKey("Elmefen Server");
-            currentUserKey.Close();
+            RegistryKey uninstallKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall", true);
+            uninstallKey.DeleteSubKey("Elmefen Server");
+            uninstallKey.Close();
         }
 
         private void DeleteItselfByCMD()
