@@ -198,11 +198,11 @@ namespace VelsaZo.Pages
        
         private void ChangedPath_Button_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FolderBrowserDialog fileDialog = new System.Windows.Forms.FolderBrowserDialog();
-            fileDialog.Description = "将Tomcat服务器安装到以下路径：";
-            if (fileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            System.Windows.Forms.FolderBrowserDialog folderDialog = new System.Windows.Forms.FolderBrowserDialog();
+            folderDialog.Description = "将Tomcat服务器安装到以下路径：";
+            if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                this.txtTomcatPath.Text = fileDialog.SelectedPath;                
+                this.txtTomcatPath.Text = folderDialog.SelectedPath;                
 
                 GetAvailableSpace();
             }

@@ -83,21 +83,13 @@ namespace VelsaZo.Pages
 
         private void CreateDesktopShortcut()
         {
-            try
-            {
-                string deskpath = GetDesktopPath();
+            string deskpath = GetDesktopPath();
 
-                IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShellClass();
-                IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(deskpath + "\\" + AppVars.gProductName + "Web.lnk");
-                shortcut.TargetPath = "http://127.0.0.1:" + this._installMessage.TomcatPort + "/app/web";
-                shortcut.IconLocation = this._installMessage.RootPath + @"\server\app\web\web.ico";
-                shortcut.Save();
-            }
-            catch
-            {
-                // 交给 Finish_Button_Click 提示
-                throw;
-            }
+            IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShellClass();
+            IWshRuntimeLibrary.IWshShortcut shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(deskpath + "\\" + AppVars.gProductName + "Web.lnk");
+            shortcut.TargetPath = "http://127.0.0.1:" + this._installMessage.TomcatPort + "/app/web";
+            shortcut.IconLocation = this._installMessage.RootPath + @"\server\app\web\web.ico";
+            shortcut.Save();
         }
 
         private string GetDesktopPath()
